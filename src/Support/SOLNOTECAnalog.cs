@@ -173,15 +173,17 @@ namespace SOLNOTEC.Support
 
                             for (int i = 0; i < iSteps; i++)
                             {
-                                // Each step moves by 1 toward Max or Min rather than toward
-                                // target, and the ramp ends only when a limit is reached.
-                                if (!cAIncremental(bUp))
+                                // Each step moves by 1 toward the target, and the ramp ends there
+                                // or at a limit.
+                                if (!cAIncremental(bUp) || uValue == target)
                                 {
                                     cTimerEmpty();
-                                    return;
+                                    break;
                                 }
                             }
                         }
+
+                        cALogCommit();
                     };
 
                     tHandle.Start();
@@ -257,10 +259,10 @@ namespace SOLNOTEC.Support
                                     {
                                         if (iLocalTimerReference != iTimerReference) return;
 
-                                        // These timer callbacks update uValue and iWriteCount
-                                        // without calling cALogCommit.
                                         if (!cAIncremental(bOn)) cTimerEmpty();
                                     }
+
+                                    cALogCommit();
                                 };
                                 tHandle.Start();
                             }
@@ -268,9 +270,9 @@ namespace SOLNOTEC.Support
                             {
                                 cTimerEmpty();
                             }
-
-                            return;
                         }
+
+                        cALogCommit();
                     };
 
                     tHandle.Start();

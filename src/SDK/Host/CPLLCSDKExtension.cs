@@ -262,7 +262,7 @@ namespace SOLNOTEC.SDK.Host
 
             return handleApplyConfigurationItemsReturn();
         }
-        protected void establishConfiguration(DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc func)
+        protected internal void establishConfiguration(DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc func)
         {
             this.onConsole?.Invoke("CPLLCSDKExtension.establishConfiguration");
 
