@@ -181,6 +181,7 @@ namespace SOLNOTEC.SDK.Host
                 if (this._loggerCore.displayMessage == null)
                     this._loggerCore.displayMessage = this.logToConsoleIndirectFixed;
             }
+            else this._loggerCore.Stop();
 
             this.onConsole?.Invoke($"debugging changed:{on} connection exists:{Connection != null}");
 
