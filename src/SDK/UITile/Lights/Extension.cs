@@ -45,6 +45,7 @@ namespace SOLNOTEC.SDK.UITile.Lights
                 CCrestronHome.onInvalidLogin = this.invalidToken;
                 CCrestronHome.onError = this.error;
                 CCrestronHome.onUpdate = this.update;
+                CCrestronHome.onLoad = this.update;
 
                 //
                 // COMMENCE
@@ -101,7 +102,7 @@ namespace SOLNOTEC.SDK.UITile.Lights
             return new SOLNOTECBaseDevice()
             {
                 Name = CPLLCIO.sTEMPLATE,
-                URL = "http://192.168.2.63"
+                URL = $"http://{CPLLCIO.sIP_ADDRESS_LOOPBACK}"
             };
         }
         private static CPLLCSDKDeviceSettings CCrestronHome_Settings()
@@ -212,9 +213,9 @@ namespace SOLNOTEC.SDK.UITile.Lights
                 {
                     foreach (CrestronHomeLight x in lightsItems)
                     {
-                        // The dynamic mode appends the light ID to the name, which changes the
-                        // shared light object, so a later update run appends it again.
-                        x.Name = $"{x.Name} ({x.LightID})";
+                        // The dynamic mode appends the light ID to the name of the shared light
+                        // object, once.
+                        if (!x.Name.EndsWith($" ({x.LightID})")) x.Name = $"{x.Name} ({x.LightID})";
                     }
                 }
 
