@@ -2,7 +2,9 @@ using Crestron.DeviceDrivers.EntityModel;
 using Crestron.DeviceDrivers.EntityModel.Data;
 using Crestron.DeviceDrivers.SDK;
 using Crestron.DeviceDrivers.SDK.EntityModel;
+using SOLNOTEC.BaseClass;
 using SOLNOTEC.License;
+using SOLNOTEC.SDK.Device;
 using SOLNOTEC.SDK.Host;
 using SOLNOTEC.SDK.UITile.Lights;
 using Xunit;
@@ -86,5 +88,18 @@ public class ExtensionTests
         Thread.Sleep(1500);
         Assert.False(license.isLicensed);
         Assert.False(raised);
+    }
+
+    [Fact]
+    public void Interlock_list_has_one_current_mode()
+    {
+        using var extension = Host.create();
+        var list = new CPLLCSDKDeviceListInterlock(extension, new SOLNOTECListButtonsDevice { coverType = "Modes" }, "Mode", 3);
+        Assert.Equal("", list.Current);
+
+        list.setMode("Mode 2");
+        list.setMode("Mode 3");
+        Assert.Equal("Mode 3", list.Current);
+        Assert.Equal(new object[] { false, false, true }, Enumerable.Range(0, 3).Select(i => extension.Tile[$"Mode.{i}.On"]));
     }
 }
