@@ -6,7 +6,9 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json.Nodes;
 
-Processor.Start(int.Parse(args[0]), args[1], JsonNode.Parse(File.ReadAllText(args[2]))).WaitForShutdown();
+var processor = Processor.Start(int.Parse(args[0]), args[1], JsonNode.Parse(File.ReadAllText(args[2])));
+Console.WriteLine($"Crestron Home stand-in on https://127.0.0.1:{args[0]}/cws/api, Ctrl+C stops it");
+processor.WaitForShutdown();
 
 public static class Processor
 {
