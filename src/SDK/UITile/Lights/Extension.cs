@@ -80,7 +80,7 @@ namespace SOLNOTEC.SDK.UITile.Lights
 
         public override void Dispose()
         {
-            onConsole?.Invoke("CPLLCHLILIL.Dispose...");
+            onConsole?.Invoke("Extension.Dispose...");
 
             CCrestronHome?.Dispose();
             _CRelayWrapper?.Dispose();
