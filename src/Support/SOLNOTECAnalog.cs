@@ -16,7 +16,7 @@ namespace SOLNOTEC.Support
         /// <summary>
         /// 99 steps of 658 give 65142, so the 99% level sits just below the full 0xFFFF scale.
         /// </summary>
-        public const ushort Crestron99Percent = (ushort)(99 * Crestron1Percent); // 65142
+        public const ushort Crestron99Percent = 99 * Crestron1Percent; // 65142
         public const ushort Crestron0Percent = 0x000;
         public const ushort Crestron100Percent = 0xFFFF;
 
@@ -346,9 +346,9 @@ namespace SOLNOTEC.Support
                         }
                         catch (Exception e)
                         {
-                            onException?.Invoke("cALogCommit(onStatus)", e);
+                            onException?.Invoke("cALogCommit(onAnalog)", e);
                         }
-                    };
+                    }
                 }
                 finally
                 {
@@ -362,8 +362,6 @@ namespace SOLNOTEC.Support
                     if (iWriteCount == iIndicationCount) break;
                 }
             }
-
-            return;
         }
     }
 }

@@ -269,7 +269,7 @@ namespace SOLNOTEC.SDK.Host
 
             CPLLCIO.fillIn(Settings.Args.Definition.Items);
 
-            ConfigurationController = new DelegateDataDrivenConfigurationController(Settings.Args, func, (DelegateDataDrivenConfigurationController.SetTransportImplementationFunc)null, (System.Action)null);
+            ConfigurationController = new DelegateDataDrivenConfigurationController(Settings.Args, func, null, null);
             Settings.ConfigurationController = ConfigurationController;
         }
 

@@ -206,8 +206,7 @@ namespace SOLNOTEC.SDK.UITile.Lights
             {
                 var room = i < list.Count ? list[i] : null;
 
-                var lightsList = room?.SortedLights.Take(50).ToList();
-                var lightsItems = lightsList ?? new List<CrestronHomeLight>();
+                var lightsItems = room?.SortedLights.Take(50).ToList() ?? new List<CrestronHomeLight>();
 
                 if (dynamic)
                 {
@@ -236,7 +235,7 @@ namespace SOLNOTEC.SDK.UITile.Lights
             _CRelayWrapper.update();
         }
 
-        protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, System.Collections.Generic.IDictionary<string, DriverEntityValue?> values)
+        protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
             try
             {
