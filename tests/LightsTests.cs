@@ -22,7 +22,8 @@ public class LightsTests
         var data = JsonNode.Parse(File.ReadAllText("rooms.json"));
         var processor = Processor.Start(19441, "token", data);
         using var extension = save(19441, "token");
-        Assert.True(shown(extension, "All.0"));
+        // The last key that the tile writes
+        Assert.True(shown(extension, "All.1.Icon"));
         Assert.Equal(new object[] { "Kitchen", true, "Kitchen Downlights", false, "Kitchen Island", "Living Room", false }, new[] { "All.0", "All.0.On", "All.0.0", "All.0.0.On", "All.0.1", "All.1", "All.1.On" }.Select(k => extension.Tile[k]));
         Assert.False(extension.Tile.ContainsKey("All.2"));
 

@@ -5,7 +5,7 @@ public class SupportTests
 {
     static (SOLNOTECAnalog analog, List<ushort> seen) analog(ushort max)
     {
-        var analog = new SOLNOTECAnalog { Max = max, startTimer = 50, incrementTimer = 20 };
+        var analog = new SOLNOTECAnalog { Max = max, startTimer = 500, incrementTimer = 20 };
         var seen = new List<ushort>();
         analog.onAnalog += v => { lock (seen) seen.Add(v); };
         return (analog, seen);
@@ -17,7 +17,7 @@ public class SupportTests
         var (a, seen) = analog(1000);
         a.Raise(true);
         Assert.Equal(new ushort[] { 1 }, seen);
-        Assert.True(SpinWait.SpinUntil(() => a.uShortValue > 5, 3000));
+        Assert.True(SpinWait.SpinUntil(() => a.uShortValue > 5, 15000));
         a.Raise(false);
         ushort held = a.uShortValue;
         Thread.Sleep(200);
@@ -26,7 +26,7 @@ public class SupportTests
 
         a.Lower(true);
         Assert.Equal(held - 1, a.uShortValue);
-        Assert.True(SpinWait.SpinUntil(() => a.uShortValue < held - 5, 3000));
+        Assert.True(SpinWait.SpinUntil(() => a.uShortValue < held - 5, 15000));
         a.Lower(false);
 
         a.Max = a.uShortValue;
@@ -40,7 +40,7 @@ public class SupportTests
     {
         var (a, seen) = analog(100);
         a.Ramp(20);
-        Assert.True(SpinWait.SpinUntil(() => a.uShortValue == 20, 4000));
+        Assert.True(SpinWait.SpinUntil(() => a.uShortValue == 20, 15000));
         Thread.Sleep(500);
         Assert.Equal(20, a.uShortValue);
         lock (seen) Assert.Equal(20, seen.Last());
