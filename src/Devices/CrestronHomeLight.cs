@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using SOLNOTEC.BaseClass;
+using SOLNOTEC.Support;
 
 namespace SOLNOTEC.Devices
 {
     // On at any level above 0; switching it sets the full level or 0
     public class CrestronHomeLight : SOLNOTECRelayDevice
     {
-        public const int iFULL = 65535;
         private readonly SOLNOTECCrestronHome home;
         public int LightID, Level;
 
@@ -14,6 +14,6 @@ namespace SOLNOTEC.Devices
 
         public override bool isOn => Level > 0;
 
-        public override bool setState(bool on) => home.setLevel(new List<CrestronHomeLight> { this }, on ? iFULL : 0);
+        public override bool setState(bool on) => home.setLevel(new List<CrestronHomeLight> { this }, on ? SOLNOTECAnalog.Crestron100Percent : 0);
     }
 }

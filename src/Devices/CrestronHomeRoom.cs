@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using SOLNOTEC.BaseClass;
+using SOLNOTEC.Support;
 
 namespace SOLNOTEC.Devices
 {
@@ -17,6 +18,6 @@ namespace SOLNOTEC.Devices
 
         public override bool isOn => Lights.Any(l => l.isOn);
 
-        public override bool setState(bool on) => home.setLevel(Lights, on ? CrestronHomeLight.iFULL : 0);
+        public override bool setState(bool on) => home.setLevel(Lights, on ? SOLNOTECAnalog.Crestron100Percent : 0);
     }
 }

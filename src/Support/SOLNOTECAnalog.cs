@@ -203,7 +203,7 @@ namespace SOLNOTEC.Support
         /// Rounds to the nearest percent; for example, 65142 / 658 + 0.5 gives 99, and only 0xFFFF
         /// maps to 100.
         /// </summary>
-        public static ushort FromCrestron(ushort percentage) => percentage == Crestron100Percent ? (ushort)100 : (ushort)((float)percentage / Crestron1Percent + 0.5F);
+        public static ushort FromCrestron(ushort analog) => analog == Crestron100Percent ? (ushort)100 : (ushort)((float)analog / Crestron1Percent + 0.5F);
         /// <summary>
         /// When the input range is empty, this returns outLow instead of dividing by zero.
         /// </summary>
