@@ -73,51 +73,11 @@ namespace SOLNOTEC.SDK.Host
         {
             this._licenseHandle = _licenseHandle;
         }
-        internal SOLNOTECLogger _getLoggerCore()
-        {
-            return _loggerCore;
-        }
-        internal void _setLoggerCore(SOLNOTECLogger _loggerCore)
-        {
-            this._loggerCore = _loggerCore;
-        }
         public bool isLicenseManager => _isLicenseManager;
 
         private void _setIsLicenseManager(bool _isLicenseManager)
         {
             this._isLicenseManager = _isLicenseManager;
-        }
-        internal SOLNOTECFileFlag _getCFileForce()
-        {
-            return _cFileForce;
-        }
-        internal void _setCFileForce(SOLNOTECFileFlag _cFileForce)
-        {
-            this._cFileForce = _cFileForce;
-        }
-        internal SOLNOTECFileFlag _getCFileDebug()
-        {
-            return _cFileDebug;
-        }
-        internal void _setCFileDebug(SOLNOTECFileFlag _cFileDebug)
-        {
-            this._cFileDebug = _cFileDebug;
-        }
-        internal bool _getFirstTimeDebug()
-        {
-            return _firstTimeDebug;
-        }
-        internal void _setFirstTimeDebug(bool _firstTimeDebug)
-        {
-            this._firstTimeDebug = _firstTimeDebug;
-        }
-        internal string _getProjectName()
-        {
-            return _projectName;
-        }
-        internal void _setProjectName(string _projectName)
-        {
-            this._projectName = _projectName;
         }
 
         public override void Dispose()
@@ -126,8 +86,8 @@ namespace SOLNOTEC.SDK.Host
 
             // Disposes the license timer and the file flags before base.Dispose.
             this._getLicenseHandle()?.Dispose();
-            this._getCFileForce()?.Dispose();
-            this._getCFileDebug()?.Dispose();
+            this._cFileForce?.Dispose();
+            this._cFileDebug?.Dispose();
 
             this._loggerCore?.Stop();
 
@@ -138,21 +98,21 @@ namespace SOLNOTEC.SDK.Host
             string sName = Assembly.GetExecutingAssembly().GetName().Name;
 
             // While testing, debugging stays on no matter what the flag files say.
-            this._setFirstTimeDebug(this.isTesting);
+            this._firstTimeDebug = this.isTesting;
 
-            this._setProjectName(SOLNOTECLicenseFiles.driverVersion(Assembly.GetExecutingAssembly()));
+            this._projectName = SOLNOTECLicenseFiles.driverVersion(Assembly.GetExecutingAssembly());
             // An empty version string falls back to the unknown name.
-            if (this._getProjectName() == string.Empty) this._setProjectName(CPLLCIO.sUNKNOWN);
+            if (this._projectName == string.Empty) this._projectName = CPLLCIO.sUNKNOWN;
 
             this.onConsole?.Invoke($"establishDebugging {sName}");
-            if (this._getFirstTimeDebug()) CrestronConsole.PrintLine($"{_module}:{_getProjectName()}:establishDebugging");
+            if (this._firstTimeDebug) CrestronConsole.PrintLine($"{_module}:{_projectName}:establishDebugging");
 
             // One flag file is named after this assembly and one is shared by all extensions;
             // either flag turns debugging on.
-            this._setCFileForce(new SOLNOTECFileFlag(@"\NVX360\Debug\System.Extensions", sName));
-            this._setCFileDebug(new SOLNOTECFileFlag(@"\NVX360\Debug\System.Extensions", "_AllExtensions_"));
+            this._cFileForce = new SOLNOTECFileFlag(@"\NVX360\Debug\System.Extensions", sName);
+            this._cFileDebug = new SOLNOTECFileFlag(@"\NVX360\Debug\System.Extensions", "_AllExtensions_");
 
-            foreach (SOLNOTECFileFlag flag in new SOLNOTECFileFlag[] { this._getCFileForce(), this._getCFileDebug() })
+            foreach (SOLNOTECFileFlag flag in new SOLNOTECFileFlag[] { this._cFileForce, this._cFileDebug })
             {
                 flag.onException = this.onException;
                 flag.onChanged = this.logToConsole;
@@ -166,12 +126,12 @@ namespace SOLNOTEC.SDK.Host
             this.onConsole?.Invoke($"debugging...");
 
             // Logging is on if the first-time testing state or either file flag is set.
-            bool on = this._getFirstTimeDebug() || (this._getCFileForce()?.isSet ?? false) || (this._getCFileDebug()?.isSet ?? false);
+            bool on = this._firstTimeDebug || (this._cFileForce?.isSet ?? false) || (this._cFileDebug?.isSet ?? false);
 
             // Only changes in state are acted on, so repeated flag events cost nothing.
             if (on == isTesting) return;
 
-            CrestronConsole.PrintLine($"{_module}:{_getProjectName()}:debugging changed:{on}");
+            CrestronConsole.PrintLine($"{_module}:{_projectName}:debugging changed:{on}");
 
             this.isTesting = on; this.Settings.isTesting = on;
             if (on)
@@ -320,7 +280,7 @@ namespace SOLNOTEC.SDK.Host
 
         private void _logger(string e) // SIMPL# DEBUG CONSOLE
         {
-            this._getLoggerCore().Log(e);
+            this._loggerCore.Log(e);
         }
 
         private void logToConsoleIndirectFixed(string s)
